@@ -191,7 +191,7 @@ namespace DORRAVEL.Mvvm
                     return TaskSuccessfulResult;
                 // Only the first inner exception is exposed. The full set is available through
                 // AggregateFault.
-                return IsFaulted ? InnerTask.Exception.InnerException : (object)null;
+                return IsFaulted ? InnerTask.Exception.InnerException : null;
             }
         }
         #endregion
