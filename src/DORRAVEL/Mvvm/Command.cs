@@ -35,7 +35,7 @@ namespace DORRAVEL.Mvvm
         /// Matches the SendOrPostCallback signature so it can be posted. The state argument is
         /// ignored.
         /// </summary>
-        private void InvokeCanExecuteChanged(object m) => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        private void InvokeCanExecuteChanged(object state) => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 
         #region ICommand Members
 
